@@ -1,0 +1,78 @@
+namespace Kuli.Properties {
+    [global::System.CodeDom.Compiler.GeneratedCodeAttribute("System.Resources.Tools.StronglyTypedResourceBuilder", "16.0.0.0")]
+    [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+    [global::System.Runtime.CompilerServices.CompilerGeneratedAttribute()]
+    internal class Resources {
+        
+        private static global::System.Resources.ResourceManager resourceMan;
+        
+        private static global::System.Globalization.CultureInfo resourceCulture;
+        
+        [global::System.Diagnostics.CodeAnalysis.SuppressMessageAttribute("Microsoft.Performance", "CA1811:AvoidUncalledPrivateCode")]
+        internal Resources() {
+        }
+        
+        [global::System.ComponentModel.EditorBrowsableAttribute(global::System.ComponentModel.EditorBrowsableState.Advanced)]
+        internal static global::System.Resources.ResourceManager ResourceManager {
+            get {
+                if (object.ReferenceEquals(resourceMan, null)) {
+                    global::System.Resources.ResourceManager temp = new global::System.Resources.ResourceManager("Kuli.Properties.Resources", typeof(Resources).Assembly);
+                    resourceMan = temp;
+                }
+                return resourceMan;
+            }
+        }
+        
+        [global::System.ComponentModel.EditorBrowsableAttribute(global::System.ComponentModel.EditorBrowsableState.Advanced)]
+        internal static global::System.Globalization.CultureInfo Culture {
+            get {
+                return resourceCulture;
+            }
+            set {
+                resourceCulture = value;
+            }
+        }
+        
+        internal static string _0N_o_Pos {
+            get {
+                return ResourceManager.GetString("_0N_o_Pos", resourceCulture);
+            }
+        }
+        
+        internal static string _100N_o_Pos {
+            get {
+                return ResourceManager.GetString("_100N_o_Pos", resourceCulture);
+            }
+        }
+        
+        internal static string _150N_o_Pos {
+            get {
+                return ResourceManager.GetString("_150N_o_Pos", resourceCulture);
+            }
+        }
+        
+        internal static string _200N_o_Pos {
+            get {
+                return ResourceManager.GetString("_200N_o_Pos", resourceCulture);
+            }
+        }
+        
+        internal static string _250N_o_Pos {
+            get {
+                return ResourceManager.GetString("_250N_o_Pos", resourceCulture);
+            }
+        }
+        
+        internal static string _300N_o_Pos {
+            get {
+                return ResourceManager.GetString("_300N_o_Pos", resourceCulture);
+            }
+        }
+        
+        internal static string _50N_o_Pos {
+            get {
+                return ResourceManager.GetString("_50N_o_Pos", resourceCulture);
+            }
+        }
+    }
+}
