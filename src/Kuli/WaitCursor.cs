@@ -12,18 +12,19 @@ namespace KuLi
     /// </remarks>
     public class WaitCursor : IDisposable
     {
-        private Cursor m_oldCursor = Cursors.Arrow;
+        private Cursor m_oldCursor;
         
         /// <summary>
         /// Show the busy cursor.
         /// </summary>
         public WaitCursor()
         {
+            this.m_oldCursor = Mouse.OverrideCursor;
             Mouse.OverrideCursor = Cursors.AppStarting;
         }
 
         /// <summary>
-        /// Set the arrow cursor again.
+        /// Set the previous cursor again.
         /// </summary>
         public void Dispose()
         {
