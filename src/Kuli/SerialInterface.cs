@@ -56,7 +56,7 @@ namespace KuLi
             }
 
             this.window.dialog_search.Visibility = Visibility.Collapsed;
-            this.window.dialog_prograssBar.Visibility = Visibility.Collapsed;
+            this.window.dialog_progressBar.Visibility = Visibility.Collapsed;
 
         }
 
