@@ -77,7 +77,7 @@ namespace KuLi
             }
             using (new WaitCursor())
             {
-                await serialInterface.LoadParameter(System.Convert.ToInt32(viewModel.Mode));
+                await serialInterface.LoadParameter(viewModel.Mode);
             }
         }
 
