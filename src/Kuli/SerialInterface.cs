@@ -319,11 +319,10 @@ namespace KuLi
                 string modus = await this.Send("mode", true);
                 if (modus.Length == 16)
                 {
-                    StringBuilder buf = new StringBuilder(modus);
-                    this.viewModel.IsChecked_Position = (buf[3] == '1');
-                    this.viewModel.IsRadioButton_null = (buf[4] == '1');
-                    this.viewModel.IsRadioButton_halten = (buf[5] == '1');
-                    this.viewModel.IsRadioButton_fortfahren = (buf[6] == '1');
+                    this.viewModel.IsChecked_Position = (modus[3] == '1');
+                    this.viewModel.IsRadioButton_null = (modus[4] == '1');
+                    this.viewModel.IsRadioButton_halten = (modus[5] == '1');
+                    this.viewModel.IsRadioButton_fortfahren = (modus[6] == '1');
                     return;
                 }
             }
