@@ -13,8 +13,7 @@ namespace KuLi
         public static void SetLanguageDictionary(Window window)
         {
             // Dictionary in Thread-Aktuelle Sprache laden
-            var uiCulture = Thread.CurrentThread.CurrentCulture.ToString();
-            SetDictionarySource(uiCulture);
+            SetDictionarySource(Thread.CurrentThread.CurrentCulture.ToString());
             // das Fenster wird ab jetzt in der eingestellten Sprache angezeigt
             window.Resources.MergedDictionaries.Add(dict);
         }
